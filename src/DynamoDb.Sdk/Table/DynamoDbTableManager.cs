@@ -1,0 +1,326 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using Amazon.Runtime;
+using CaldeDor.DynamoDb.Sdk.Tools;
+using CaldeDor.Foundation.Tools.Logging;
+
+namespace CaldeDor.DynamoDb.Sdk.Table
+{
+    using Amazon.DynamoDBv2;
+    using Amazon.DynamoDBv2.Model;
+
+    using CaldeDor.DynamoDb.Sdk.Entities;
+    using CaldeDor.DynamoDb.Sdk.Repository;
+    using CaldeDor.Repositories;
+
+public class DynamoDbTableManager : IDisposable
+    {
+        private readonly IAmazonDynamoDB instance;
+
+        public DynamoDbTableManager(IAmazonDynamoDB ddbClient)
+        {
+            Ensure.Argument.NotNull(ddbClient);
+            instance = ddbClient;
+        }
+
+        protected internal IAmazonDynamoDB DynamoDbClient
+        {
+            get
+            {
+                return instance;
+            }
+        }
+
+        public void CreateTable(DynamoDbTableDescription tableDescription)
+        {
+            Ensure.Argument.NotNull(tableDescription, "tableDescription");
+
+            List<KeySchemaElement> primaryIndex = CreateKeySchema(tableDescription.PrimaryIndex);
+
+            List<LocalSecondaryIndex> localIndexes =
+                tableDescription
+                    .LocalIndexes
+                    .Select(
+                        i =>
+                        new LocalSecondaryIndex
+                            {
+                                IndexName = i.IndexName,
+                                KeySchema = CreateKeySchema(i)
+                            })
+                    .ToList();
+
+                List<GlobalSecondaryIndex> globalIndexes =
+                tableDescription
+                    .GlobalIndexes
+                    .Select(
+                        i =>
+                        new GlobalSecondaryIndex
+                        {
+                            IndexName = i.IndexName,
+                            KeySchema = CreateKeySchema(i)
+                        })
+                    .ToList();
+
+            List<AttributeDefinition> allAttributes =
+                tableDescription
+                    .LocalIndexes
+                    .SelectMany(CreateAttributeDefinitions)
+                    .Union(
+                        tableDescription
+                            .GlobalIndexes
+                            .SelectMany(CreateAttributeDefinitions))
+                    .Union(CreateAttributeDefinitions(tableDescription.PrimaryIndex))
+                    .ToList();
+
+            var request = new CreateTableRequest
+                              {
+                                  AttributeDefinitions = allAttributes,
+                                  KeySchema = primaryIndex,
+                                  LocalSecondaryIndexes = localIndexes,
+                                  GlobalSecondaryIndexes = globalIndexes,
+                                  TableName = tableDescription.Name,
+                                  ProvisionedThroughput =
+                                      new ProvisionedThroughput(
+                                      tableDescription.TableProvisioning.ReadCapacity,
+                                      tableDescription.TableProvisioning.WriteCapacity)
+                              };
+
+            CreateTableResponse response = instance.CreateTable(request);
+
+            if (response.HttpStatusCode != HttpStatusCode.OK)
+            {
+                string message =
+                    string.Format(
+                        "Unable to create repository. Http code: {0}. AWS request ID: {1}",
+                        response.HttpStatusCode,
+                        response.ResponseMetadata.RequestId);
+                throw new Exception(message);
+            }
+        }
+
+        public void DeleteTable(string tableName)
+        {
+            Ensure.Argument.NotNullOrEmpty(tableName, "tableName");
+
+            var request = new DeleteTableRequest { TableName = tableName };
+
+            DeleteTableResponse response = instance.DeleteTable(request);
+
+            if (response.HttpStatusCode != HttpStatusCode.OK)
+            {
+                string message =
+                    string.Format(
+                        "Unable to delete repository. Http code: {0}. AWS request ID: {1}",
+                        response.HttpStatusCode,
+                        response.ResponseMetadata.RequestId);
+                throw new Exception(message);
+            }
+        }
+
+        public List<DynamoDbTableDescription> GetTables()
+        {
+            var tablesNames = new List<string>();
+
+            string lastReadTableName = null;
+            do
+            {
+                ListTablesResponse response = instance.ListTables(lastReadTableName);
+
+                if (response.HttpStatusCode != HttpStatusCode.OK)
+                {
+                    string message =
+                        string.Format(
+                            "Unable get tables list. Http code: {0}. AWS request ID: {1}",
+                            response.HttpStatusCode,
+                            response.ResponseMetadata.RequestId);
+                    throw new Exception(message);
+                }
+
+                lastReadTableName = response.LastEvaluatedTableName;
+                tablesNames.AddRange(response.TableNames);
+            }
+            while (!string.IsNullOrWhiteSpace(lastReadTableName));
+
+
+            List<DynamoDbTableDescription> tables = tablesNames.Select(GetTableDescription).ToList();
+
+            return tables;
+        }
+
+        public DynamoDbTableDescription GetTableDescription(string tableName)
+        {
+            Ensure.Argument.NotNullOrEmpty(tableName, "tableName");
+
+            DescribeTableResponse response = instance.DescribeTable(tableName);
+
+            if (response.HttpStatusCode != HttpStatusCode.OK)
+            {
+                string message =
+                    string.Format(
+                        "Unable to read table structure. Http code: {0}. AWS request ID: {1}",
+                        response.HttpStatusCode,
+                        response.ResponseMetadata.RequestId);
+                throw new Exception(message);
+            }
+
+            DynamoDbTableDescription result = GetTableDescription(response.Table);
+
+            return result;
+        }
+
+        public DynamoDbTableDescription SetProvisioning(string tableName, TableProvisioning provisioning)
+        {
+            Ensure.Argument.NotNullOrEmpty(tableName, "tableName");
+            Ensure.Argument.NotNull(provisioning, "provisioning");
+
+            UpdateTableResponse response =
+                instance.UpdateTable(
+                    tableName,
+                    new ProvisionedThroughput(provisioning.ReadCapacity, provisioning.WriteCapacity));
+
+            if (response.HttpStatusCode != HttpStatusCode.OK)
+            {
+                string message =
+                    string.Format(
+                        "Unable to set provisioning capacity. Http code: {0}. AWS request ID: {1}",
+                        response.HttpStatusCode,
+                        response.ResponseMetadata.RequestId);
+                throw new Exception(message);
+            }
+
+            DynamoDbTableDescription tableDescription = GetTableDescription(response.TableDescription);
+
+            return tableDescription;
+        }
+
+        private static DynamoDbTableDescription GetTableDescription(TableDescription tableDescription)
+        {
+            List<KeySchemaElement> primaryKeySchema = tableDescription.KeySchema;
+            List<AttributeDefinition> attributes = tableDescription.AttributeDefinitions;
+
+            TableIndex primaryIndex = GetRepositoryIndex(null, primaryKeySchema, attributes);
+
+            var globalIndexes = new List<TableIndex>();
+            if (tableDescription.GlobalSecondaryIndexes != null)
+            {
+                globalIndexes.AddRange(
+                    tableDescription.GlobalSecondaryIndexes.Select(
+                        index => new TableIndex(GetRepositoryIndex(index.IndexName, index.KeySchema, attributes))));
+            }
+
+            var localIndexes = new List<TableIndex>();
+            if (tableDescription.LocalSecondaryIndexes != null)
+            {
+                localIndexes.AddRange(
+                    tableDescription.LocalSecondaryIndexes.Select(
+                        index => new TableIndex(GetRepositoryIndex(index.IndexName, index.KeySchema, attributes))));
+            }
+
+            var provisioning = new TableProvisioning(
+                tableDescription.ProvisionedThroughput.ReadCapacityUnits,
+                tableDescription.ProvisionedThroughput.WriteCapacityUnits);
+
+            return new DynamoDbTableDescription(
+                tableDescription.TableName,
+                provisioning,
+                tableDescription.TableSizeBytes,
+                tableDescription.ItemCount,
+                primaryIndex,
+                localIndexes,
+                globalIndexes);
+        }
+
+        private static TableIndex GetRepositoryIndex(
+            string indexName,
+            List<KeySchemaElement> keySchema,
+            List<AttributeDefinition> attributes)
+        {
+            AttributeDefinition hashKeyAttribute = null;
+            KeySchemaElement hashKey = keySchema.FirstOrDefault(e => e.KeyType == KeyType.HASH);
+            if (hashKey != null)
+            {
+                hashKeyAttribute = attributes.FirstOrDefault(a => a.AttributeName == hashKey.AttributeName);
+
+                if (hashKeyAttribute == null)
+                {
+                    throw new Exception(
+                        string.Format("Unable to get primary hash key attribute for the hash key \"{0}\"", hashKey));
+                }
+            }
+
+            AttributeDefinition rangeKeyAttribute = null;
+            KeySchemaElement rangeKey = keySchema.FirstOrDefault(e => e.KeyType == KeyType.RANGE);
+            if (rangeKey != null)
+            {
+                rangeKeyAttribute = attributes.FirstOrDefault(a => a.AttributeName == rangeKey.AttributeName);
+
+                if (rangeKeyAttribute == null)
+                {
+                    throw new Exception(
+                        string.Format("Unable to get primary key range attribute for the range key \"{0}\"", rangeKey));
+                }
+            }
+
+            var index = new TableIndex(
+                indexName,
+                hashKey == null ? null : hashKey.AttributeName,
+                hashKeyAttribute == null ? null : hashKeyAttribute.AttributeType,
+                rangeKey == null ? null : rangeKey.AttributeName,
+                rangeKeyAttribute == null ? null : rangeKeyAttribute.AttributeType);
+            return index;
+        }
+
+        private static IEnumerable<AttributeDefinition> CreateAttributeDefinitions(TableIndex fromIndex)
+        {
+            if (fromIndex == null)
+            {
+                return new AttributeDefinition[0];
+            }
+            var result = new List<AttributeDefinition>();
+
+            if ((fromIndex.IndexType & IndexType.Hash) == IndexType.Hash)
+            {
+                result.Add(new AttributeDefinition { AttributeName = fromIndex.HashAttributeName, AttributeType = fromIndex.HashAttributeType });
+            }
+
+            if ((fromIndex.IndexType & IndexType.Range) == IndexType.Range)
+            {
+                result.Add(new AttributeDefinition { AttributeName = fromIndex.RangeAttributeName, AttributeType = fromIndex.RangeAttributeType });
+            }
+
+            return result;
+        }
+
+        private static List<KeySchemaElement> CreateKeySchema(TableIndex forIndex)
+        {
+            var keySchemaElements = new List<KeySchemaElement>();
+            if ((forIndex.IndexType & IndexType.Hash) == IndexType.Hash)
+            {
+                keySchemaElements.Add(
+                    new KeySchemaElement
+                    {
+                        AttributeName = forIndex.HashAttributeName,
+                        KeyType = KeyType.HASH
+                    });
+            }
+            if ((forIndex.IndexType & IndexType.Range) == IndexType.Range)
+            {
+                keySchemaElements.Add(
+                    new KeySchemaElement
+                    {
+                        AttributeName = forIndex.RangeAttributeName,
+                        KeyType = KeyType.RANGE
+                    });
+            }
+
+            return keySchemaElements;
+        }
+
+        public void Dispose()
+        {
+            instance.Dispose();
+        }
+    }
+}
