@@ -8,7 +8,7 @@ namespace CaldeDor.DynamoDb.Sdk.Extensions
 {
     public static class DataExtentions
     {
-        public static AttributeValue CreateAttributeValue(object val)
+        public static AttributeValue CreateAttributeValue(this object val)
         {
             if (val == null) throw new ArgumentNullException("val", "Cannot write null to DynamoDB");
 

@@ -5,7 +5,6 @@ using Amazon.DynamoDBv2.Model;
 using Amazon.Runtime;
 using CaldeDor.DynamoDb.Sdk.Conditions;
 using CaldeDor.DynamoDb.Sdk.Entities;
-using CaldeDor.Foundation.Tools;
 using CaldeDor.Repositories;
 
 namespace CaldeDor.DynamoDb.Sdk.Repository

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using Amazon.Runtime;
-using CaldeDor.DynamoDb.Sdk.Tools;
-using CaldeDor.Foundation.Tools.Logging;
 
 namespace CaldeDor.DynamoDb.Sdk.Table
 {
@@ -78,8 +76,8 @@ public class DynamoDbTableManager : IDisposable
                               {
                                   AttributeDefinitions = allAttributes,
                                   KeySchema = primaryIndex,
-                                  LocalSecondaryIndexes = localIndexes,
-                                  GlobalSecondaryIndexes = globalIndexes,
+                                  LocalSecondaryIndexes = localIndexes.Any() ? localIndexes : null,
+                                  GlobalSecondaryIndexes = globalIndexes.Any() ? globalIndexes : null,
                                   TableName = tableDescription.Name,
                                   ProvisionedThroughput =
                                       new ProvisionedThroughput(
@@ -219,14 +217,14 @@ public class DynamoDbTableManager : IDisposable
             }
 
             var provisioning = new TableProvisioning(
-                tableDescription.ProvisionedThroughput.ReadCapacityUnits,
-                tableDescription.ProvisionedThroughput.WriteCapacityUnits);
+                tableDescription.ProvisionedThroughput.ReadCapacityUnits.GetValueOrDefault(),
+                tableDescription.ProvisionedThroughput.WriteCapacityUnits.GetValueOrDefault());
 
             return new DynamoDbTableDescription(
                 tableDescription.TableName,
                 provisioning,
-                tableDescription.TableSizeBytes,
-                tableDescription.ItemCount,
+                tableDescription.TableSizeBytes.GetValueOrDefault(),
+                tableDescription.ItemCount.GetValueOrDefault(),
                 primaryIndex,
                 localIndexes,
                 globalIndexes);
