@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Amazon.DynamoDBv2;
 using Amazon.DynamoDBv2.Model;
 using Amazon.Runtime;
 using CaldeDor.DynamoDb.Sdk.Entities;
 using CaldeDor.DynamoDb.Sdk.Repository;
 using CaldeDor.DynamoDb.Sdk.Table;
+using Xunit;
 
 namespace CaldeDor.DynamoDb.Sdk.Tests
 {
@@ -73,12 +75,18 @@ namespace CaldeDor.DynamoDb.Sdk.Tests
             return new AmazonDynamoDBClient(new BasicAWSCredentials("test", "test"), new AmazonDynamoDBConfig { ServiceURL = url });
         }
 
-        public static string CreateTable(IAmazonDynamoDB client, TableIndex primaryIndex, params TableIndex[] globalIndexes)
+        public static string CreateTable(IAmazonDynamoDB client, TableIndex primaryIndex, TableIndex[] globalIndexes = null, string name = null)
         {
-            var name = "t" + Guid.NewGuid().ToString("N");
+            name = name ?? "t" + Guid.NewGuid().ToString("N");
             new DynamoDbTableManager(client).CreateTable(new DynamoDbTableDescription(
                 name, new TableProvisioning(5, 5), primaryIndex, globalIndexes: globalIndexes));
+            WaitUntilActive(client, name);
             return name;
+        }
+
+        public static void WaitUntilActive(IAmazonDynamoDB client, string name)
+        {
+            Assert.True(SpinWait.SpinUntil(() => client.DescribeTable(name).Table.TableStatus == TableStatus.ACTIVE, TimeSpan.FromSeconds(10)));
         }
 
         public static DynamoDbRepositoryApi<TestEntity> Repository(IAmazonDynamoDB client, TableIndex primaryIndex, params TableIndex[] indexes)

@@ -47,7 +47,7 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
                 CheckResponse(response);
 
                 result.AddRange(response.Items.Where(NotDeleted).Select(ObjectMapper.Map));
-            } while (response.LastEvaluatedKey.Any());
+            } while (response.LastEvaluatedKey != null && response.LastEvaluatedKey.Any());
 
             return result;
         }
@@ -161,7 +161,7 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
                 CheckResponse(response);
 
                 result.AddRange(response.Items.Where(NotDeleted).Select(ObjectMapper.Map));
-            } while (response.LastEvaluatedKey.Any());
+            } while (response.LastEvaluatedKey != null && response.LastEvaluatedKey.Any());
 
             return result;
         }

@@ -45,7 +45,8 @@ public class DynamoDbTableManager : IDisposable
                         new LocalSecondaryIndex
                             {
                                 IndexName = i.IndexName,
-                                KeySchema = CreateKeySchema(i)
+                                KeySchema = CreateKeySchema(i),
+                                Projection = new Projection { ProjectionType = ProjectionType.ALL }
                             })
                     .ToList();
 
@@ -57,7 +58,12 @@ public class DynamoDbTableManager : IDisposable
                         new GlobalSecondaryIndex
                         {
                             IndexName = i.IndexName,
-                            KeySchema = CreateKeySchema(i)
+                            KeySchema = CreateKeySchema(i),
+                            Projection = new Projection { ProjectionType = ProjectionType.ALL },
+                            ProvisionedThroughput =
+                                new ProvisionedThroughput(
+                                tableDescription.TableProvisioning.ReadCapacity,
+                                tableDescription.TableProvisioning.WriteCapacity)
                         })
                     .ToList();
 
@@ -70,6 +76,8 @@ public class DynamoDbTableManager : IDisposable
                             .GlobalIndexes
                             .SelectMany(CreateAttributeDefinitions))
                     .Union(CreateAttributeDefinitions(tableDescription.PrimaryIndex))
+                    .GroupBy(a => a.AttributeName)
+                    .Select(g => g.First())
                     .ToList();
 
             var request = new CreateTableRequest
