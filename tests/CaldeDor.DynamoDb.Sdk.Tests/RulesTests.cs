@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Amazon.DynamoDBv2.Model;
 using CaldeDor.DynamoDb.Sdk.Extensions;
 using CaldeDor.DynamoDb.Sdk.Shards;
@@ -23,6 +24,21 @@ namespace CaldeDor.DynamoDb.Sdk.Tests
             Assert.Equal(new List<string> { "[\"1\",\"2\"]", "[\"3\"]" }, new[] { new[] { 2, 1 }, new[] { 3 } }.CreateAttributeValue().SS);
             Assert.Throws<ArgumentNullException>(() => ((object)null).CreateAttributeValue());
             Assert.Throws<ArgumentException>(() => "".CreateAttributeValue());
+        }
+
+        [Fact]
+        public void NumbersAreWrittenInvariantUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(("1.5", "2.25"), (1.5.CreateAttributeValue().N, 2.25m.CreateAttributeValue().N));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

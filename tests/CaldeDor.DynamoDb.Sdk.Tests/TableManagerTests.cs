@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Amazon.DynamoDBv2;
+using Amazon.DynamoDBv2.Model;
 using CaldeDor.DynamoDb.Sdk.Table;
 using Xunit;
 
@@ -46,6 +49,24 @@ namespace CaldeDor.DynamoDb.Sdk.Tests
             var names = manager.GetTables().Select(t => t.Name).ToList();
             Assert.DoesNotContain(name, names);
             Assert.Contains(other, names);
+        }
+
+        [Fact]
+        public void OnDemandTableIsDescribedWithoutProvisioning()
+        {
+            var manager = new DynamoDbTableManager(_client);
+            var name = "t" + Guid.NewGuid().ToString("N");
+            _client.CreateTable(new CreateTableRequest
+            {
+                TableName = name,
+                BillingMode = BillingMode.PAY_PER_REQUEST,
+                KeySchema = new List<KeySchemaElement> { new KeySchemaElement("name", KeyType.HASH) },
+                AttributeDefinitions = new List<AttributeDefinition> { new AttributeDefinition("name", ScalarAttributeType.S) }
+            });
+            Ddb.WaitUntilActive(_client, name);
+
+            Assert.Null(manager.GetTableDescription(name).TableProvisioning);
+            Assert.Null(manager.GetTables().Single(t => t.Name == name).TableProvisioning);
         }
 
         private static (string, string, string, string) Keys(TableIndex index)

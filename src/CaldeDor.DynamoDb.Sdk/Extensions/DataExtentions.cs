@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Amazon.DynamoDBv2.Model;
 using CaldeDor.Extensions;
@@ -78,7 +79,7 @@ namespace CaldeDor.DynamoDb.Sdk.Extensions
 
         public static string ToStandardStringInternal<T>(T obj)
         {
-            return Convert.ToString(obj);
+            return Convert.ToString(obj, CultureInfo.InvariantCulture);
         }
 
         public static string ToStandardStringInternal(DateTime date)

@@ -224,9 +224,11 @@ public class DynamoDbTableManager : IDisposable
                         index => new TableIndex(GetRepositoryIndex(index.IndexName, index.KeySchema, attributes))));
             }
 
-            var provisioning = new TableProvisioning(
-                tableDescription.ProvisionedThroughput.ReadCapacityUnits.GetValueOrDefault(),
-                tableDescription.ProvisionedThroughput.WriteCapacityUnits.GetValueOrDefault());
+            var provisioning = tableDescription.BillingModeSummary?.BillingMode == BillingMode.PAY_PER_REQUEST
+                ? null
+                : new TableProvisioning(
+                    tableDescription.ProvisionedThroughput.ReadCapacityUnits.GetValueOrDefault(),
+                    tableDescription.ProvisionedThroughput.WriteCapacityUnits.GetValueOrDefault());
 
             return new DynamoDbTableDescription(
                 tableDescription.TableName,
