@@ -13,21 +13,21 @@ namespace CaldeDor.DynamoDb.Sdk.Table
     using CaldeDor.DynamoDb.Sdk.Repository;
     using CaldeDor.Repositories;
 
-public class DynamoDbTableManager : IDisposable
+    public class DynamoDbTableManager : IDisposable
     {
-        private readonly IAmazonDynamoDB instance;
+        private readonly IAmazonDynamoDB _dynamoDbClient;
 
         public DynamoDbTableManager(IAmazonDynamoDB ddbClient)
         {
             Ensure.Argument.NotNull(ddbClient);
-            instance = ddbClient;
+            _dynamoDbClient = ddbClient;
         }
 
         protected internal IAmazonDynamoDB DynamoDbClient
         {
             get
             {
-                return instance;
+                return _dynamoDbClient;
             }
         }
 
@@ -50,7 +50,7 @@ public class DynamoDbTableManager : IDisposable
                             })
                     .ToList();
 
-                List<GlobalSecondaryIndex> globalIndexes =
+            List<GlobalSecondaryIndex> globalIndexes =
                 tableDescription
                     .GlobalIndexes
                     .Select(
@@ -93,7 +93,7 @@ public class DynamoDbTableManager : IDisposable
                                       tableDescription.TableProvisioning.WriteCapacity)
                               };
 
-            CreateTableResponse response = instance.CreateTable(request);
+            CreateTableResponse response = _dynamoDbClient.CreateTable(request);
 
             if (response.HttpStatusCode != HttpStatusCode.OK)
             {
@@ -112,7 +112,7 @@ public class DynamoDbTableManager : IDisposable
 
             var request = new DeleteTableRequest { TableName = tableName };
 
-            DeleteTableResponse response = instance.DeleteTable(request);
+            DeleteTableResponse response = _dynamoDbClient.DeleteTable(request);
 
             if (response.HttpStatusCode != HttpStatusCode.OK)
             {
@@ -132,7 +132,7 @@ public class DynamoDbTableManager : IDisposable
             string lastReadTableName = null;
             do
             {
-                ListTablesResponse response = instance.ListTables(lastReadTableName);
+                ListTablesResponse response = _dynamoDbClient.ListTables(lastReadTableName);
 
                 if (response.HttpStatusCode != HttpStatusCode.OK)
                 {
@@ -159,7 +159,7 @@ public class DynamoDbTableManager : IDisposable
         {
             Ensure.Argument.NotNullOrEmpty(tableName, "tableName");
 
-            DescribeTableResponse response = instance.DescribeTable(tableName);
+            DescribeTableResponse response = _dynamoDbClient.DescribeTable(tableName);
 
             if (response.HttpStatusCode != HttpStatusCode.OK)
             {
@@ -182,7 +182,7 @@ public class DynamoDbTableManager : IDisposable
             Ensure.Argument.NotNull(provisioning, "provisioning");
 
             UpdateTableResponse response =
-                instance.UpdateTable(
+                _dynamoDbClient.UpdateTable(
                     tableName,
                     new ProvisionedThroughput(provisioning.ReadCapacity, provisioning.WriteCapacity));
 
@@ -328,7 +328,7 @@ public class DynamoDbTableManager : IDisposable
 
         public void Dispose()
         {
-            instance.Dispose();
+            _dynamoDbClient.Dispose();
         }
     }
 }
