@@ -29,21 +29,21 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
 
         private void MapCommonFields(IDictionary<string, AttributeValue> from, T to)
         {
-            to.ID = ExtractGuid(from, "id");
-            to.SetCreatedDate(ExtractDateTime(from, "createdDate"));
-            to.SetLastSavedDate(ExtractDateTime(from, "lastSavedDate"));
-            to.SetCreatedBy(ExtractGuid(from, "createdBy"));
-            to.SetLastSavedBy(ExtractGuid(from, "lastSavedBy"));
+            to.ID = ExtractGuid(from, SystemFields.Id);
+            to.SetCreatedDate(ExtractDateTime(from, SystemFields.CreatedDate));
+            to.SetLastSavedDate(ExtractDateTime(from, SystemFields.LastSavedDate));
+            to.SetCreatedBy(ExtractGuid(from, SystemFields.CreatedBy));
+            to.SetLastSavedBy(ExtractGuid(from, SystemFields.LastSavedBy));
         }
 
         private Dictionary<string, AttributeValue> MapCommonFields(T from)
         {
             var result = new Dictionary<string, AttributeValue>(StringComparer.InvariantCultureIgnoreCase);
-            if (from.ID != default(Guid)) result["id"] = ToAttributeValue(from.ID);
-            if (from.CreatedDate != default(DateTime)) result["createdDate"] = ToAttributeValue(from.CreatedDate);
-            if (from.LastSavedDate != default(DateTime)) result["lastSavedDate"] = ToAttributeValue(from.LastSavedDate);
-            if (from.CreatedBy != default(Guid)) result["createdBy"] = ToAttributeValue(from.CreatedBy);
-            if (from.LastSavedBy != default(Guid)) result["lastSavedBy"] = ToAttributeValue(from.LastSavedBy);
+            if (from.ID != default(Guid)) result[SystemFields.Id] = ToAttributeValue(from.ID);
+            if (from.CreatedDate != default(DateTime)) result[SystemFields.CreatedDate] = ToAttributeValue(from.CreatedDate);
+            if (from.LastSavedDate != default(DateTime)) result[SystemFields.LastSavedDate] = ToAttributeValue(from.LastSavedDate);
+            if (from.CreatedBy != default(Guid)) result[SystemFields.CreatedBy] = ToAttributeValue(from.CreatedBy);
+            if (from.LastSavedBy != default(Guid)) result[SystemFields.LastSavedBy] = ToAttributeValue(from.LastSavedBy);
 
             return result;
         }
