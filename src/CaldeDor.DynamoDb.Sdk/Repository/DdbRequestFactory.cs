@@ -27,25 +27,21 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
 
         public ScanRequest CreateGetAllRequest(String tableName)
         {
-            var request = new ScanRequest
+            return new ScanRequest
             {
                 TableName = tableName
             };
-
-            return request;
         }
 
         public PutItemRequest CreatePutRequest(String tableName, Dictionary<String, AttributeValue> item, Guid createdBy)
         {
             UpdateSystemFields(item, createdBy);
 
-            var request = new PutItemRequest
+            return new PutItemRequest
             {
                 TableName = tableName,
                 Item = item
             };
-
-            return request;
         }
 
         public IList<UpdateItemRequest> CreateUpdateRequests
@@ -89,13 +85,11 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
             var index = GetIndex();
             var key = CreateKey(hashKey, index);
 
-            var request = new GetItemRequest
+            return new GetItemRequest
             {
                 TableName = tableName,
                 Key = key
             };
-
-            return request;
         }
 
         public GetItemRequest CreateGetRequest<THash, TRange>(String tableName, THash hashKey, TRange rangeKey)
@@ -103,13 +97,11 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
             var index = GetIndex();
             var key = CreateKey(hashKey, rangeKey, index);
 
-            var request = new GetItemRequest
+            return new GetItemRequest
             {
                 TableName = tableName,
                 Key = key
             };
-
-            return request;
         }
 
         public UpdateItemRequest CreateDeleteRequest<THash>(String tableName, THash hashKey, Guid deletedBy)
@@ -119,14 +111,12 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
             var index = GetIndex();
             var key = CreateKey(hashKey, index);
 
-            var request = new UpdateItemRequest
+            return new UpdateItemRequest
             {
                 TableName = tableName,
                 Key = key,
                 AttributeUpdates = attrs
             };
-
-            return request;
         }
 
         public UpdateItemRequest CreateDeleteRequest<THash, TRange>(String tableName, THash hashKey, TRange rangeKey, Guid deletedBy)
@@ -136,14 +126,12 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
             var index = GetIndex();
             var key = CreateKey(hashKey, rangeKey, index);
 
-            var request = new UpdateItemRequest
+            return new UpdateItemRequest
             {
                 TableName = tableName,
                 Key = key,
                 AttributeUpdates = attrs
             };
-
-            return request;
         }
 
         public QueryRequest CreateGetRangeRequest<THash, TRange>(String tableName, THash hashKey, TRange rangeFrom, TRange rangeTo, String indexName = null)
@@ -156,14 +144,12 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
                 { index.RangeAttributeName, new Condition { AttributeValueList = new List<AttributeValue> { ToAttributeValue(rangeFrom), ToAttributeValue(rangeTo) }, ComparisonOperator = ComparisonOperator.BETWEEN }}
             };
 
-            var request = new QueryRequest
+            return new QueryRequest
             {
                 TableName = tableName,
                 IndexName = index.IndexName,
                 KeyConditions = conditions
             };
-
-            return request;
         }
 
         public QueryRequest CreateGetRangeRequest<THash>(String tableName, THash hashKey, String indexName = null)
@@ -175,14 +161,12 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
                 { index.HashAttributeName, new Condition { AttributeValueList = new List<AttributeValue> { ToAttributeValue(hashKey) }, ComparisonOperator = ComparisonOperator.EQ }}
             };
 
-            var request = new QueryRequest
+            return new QueryRequest
             {
                 TableName = tableName,
                 IndexName = index.IndexName,
                 KeyConditions = conditions
             };
-
-            return request;
         }
 
         protected internal virtual void UpdateSystemFields(IDictionary<String, AttributeValue> item, Guid createdBy)
@@ -208,7 +192,7 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
 
         protected virtual Dictionary<String, AttributeValueUpdate> CreateDeleteAttributes(Guid deletedBy)
         {
-            var attrs = new Dictionary<String, AttributeValueUpdate>
+            return new Dictionary<String, AttributeValueUpdate>
             {
                 {
                     SystemFields.LastSavedBy,
@@ -235,14 +219,12 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
                     }
                 }
             };
-
-            return attrs;
         }
 
         private Dictionary<String, AttributeValueUpdate> CreateAttributeValueUpdates
             (Dictionary<String, AttributeValue> item, TableIndex index, IEnumerable<String> keysForIncrementalUpdate, IEnumerable<DdbAttributeCondition> conditions)
         {
-            var attrs = item
+            return item
                 .Where(a => !conditions.Any(c => c.AttributeName.Equals(a.Key))
                     && !a.Key.Equals(index.HashAttributeName) && !a.Key.Equals(index.RangeAttributeName))
                 .ToDictionary(pair => pair.Key, pair => new AttributeValueUpdate
@@ -250,18 +232,14 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
                     Action = keysForIncrementalUpdate.Contains(pair.Key) ? AttributeAction.ADD : AttributeAction.PUT,
                     Value = pair.Value
                 });
-
-            return attrs;
         }
 
         protected virtual Dictionary<String, AttributeValue> CreateKey<THash>(THash hashKey, TableIndex index)
         {
-            var key = new Dictionary<String, AttributeValue>
+            return new Dictionary<String, AttributeValue>
             {
                 { index.HashAttributeName, ToAttributeValue(hashKey) }
             };
-
-            return key;
         }
 
         protected virtual Dictionary<String, AttributeValue> CreateKey<THash, TRange>(THash hashKey, TRange rangeKey, TableIndex index)
@@ -289,9 +267,7 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
 
         protected virtual AttributeValue ToAttributeValue<TValue>(TValue value)
         {
-            var result = value.CreateAttributeValue();
-
-            return result;
+            return value.CreateAttributeValue();
         }
 
         protected TableIndex GetIndex(String indexName = null)
@@ -301,8 +277,7 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
                 return PrimaryIndex;
             }
 
-            var index = Indexes.Single(i => i.IndexName.Equals(indexName, StringComparison.InvariantCultureIgnoreCase));
-            return index;
+            return Indexes.Single(i => i.IndexName.Equals(indexName, StringComparison.InvariantCultureIgnoreCase));
         }
     }
 }

@@ -55,17 +55,13 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
         public T Get<THash>(String tableName, THash hashKey)
         {
             var request = RequestFactory.CreateGetRequest(tableName, hashKey);
-            var result = GetItem(request);
-
-            return result;
+            return GetItem(request);
         }
 
         public T Get<THash, TRange>(String tableName, THash hashKey, TRange rangeKey)
         {
             var request = RequestFactory.CreateGetRequest(tableName, hashKey, rangeKey);
-            var result = GetItem(request);
-
-            return result;
+            return GetItem(request);
         }
 
         public void Put(String tableName, T entity, Guid createdBy)
@@ -110,17 +106,13 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
         public IList<T> GetRange<THash>(String tableName, THash hashKey, String indexName = null)
         {
             var request = RequestFactory.CreateGetRangeRequest(tableName, hashKey, indexName);
-            var result = GetRange(request);
-
-            return result;
+            return GetRange(request);
         }
 
         public IList<T> GetRange<THash, TRange>(String tableName, THash hashKey, TRange rangeFrom, TRange rangeTo, String indexName = null)
         {
             var request = RequestFactory.CreateGetRangeRequest(tableName, hashKey, rangeFrom, rangeTo, indexName);
-            var result = GetRange(request);
-
-            return result;
+            return GetRange(request);
         }
 
         internal T GetItem(GetItemRequest request)
@@ -134,9 +126,7 @@ namespace CaldeDor.DynamoDb.Sdk.Repository
                 return null;
             }
 
-            var result = ObjectMapper.Map(response.Item);
-
-            return result;
+            return ObjectMapper.Map(response.Item);
         }
 
         internal void UpdateItem(UpdateItemRequest request)

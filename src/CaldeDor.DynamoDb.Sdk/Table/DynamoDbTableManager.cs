@@ -150,9 +150,7 @@ namespace CaldeDor.DynamoDb.Sdk.Table
             while (!string.IsNullOrWhiteSpace(lastReadTableName));
 
 
-            List<DynamoDbTableDescription> tables = tablesNames.Select(GetTableDescription).ToList();
-
-            return tables;
+            return tablesNames.Select(GetTableDescription).ToList();
         }
 
         public DynamoDbTableDescription GetTableDescription(string tableName)
@@ -171,9 +169,7 @@ namespace CaldeDor.DynamoDb.Sdk.Table
                 throw new Exception(message);
             }
 
-            DynamoDbTableDescription result = GetTableDescription(response.Table);
-
-            return result;
+            return GetTableDescription(response.Table);
         }
 
         public DynamoDbTableDescription SetProvisioning(string tableName, TableProvisioning provisioning)
@@ -196,9 +192,7 @@ namespace CaldeDor.DynamoDb.Sdk.Table
                 throw new Exception(message);
             }
 
-            DynamoDbTableDescription tableDescription = GetTableDescription(response.TableDescription);
-
-            return tableDescription;
+            return GetTableDescription(response.TableDescription);
         }
 
         private static DynamoDbTableDescription GetTableDescription(TableDescription tableDescription)
@@ -271,13 +265,12 @@ namespace CaldeDor.DynamoDb.Sdk.Table
                 }
             }
 
-            var index = new TableIndex(
+            return new TableIndex(
                 indexName,
                 hashKey == null ? null : hashKey.AttributeName,
                 hashKeyAttribute == null ? null : hashKeyAttribute.AttributeType,
                 rangeKey == null ? null : rangeKey.AttributeName,
                 rangeKeyAttribute == null ? null : rangeKeyAttribute.AttributeType);
-            return index;
         }
 
         private static IEnumerable<AttributeDefinition> CreateAttributeDefinitions(TableIndex fromIndex)
