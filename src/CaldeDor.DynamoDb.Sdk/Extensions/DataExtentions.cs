@@ -18,12 +18,12 @@ namespace CaldeDor.DynamoDb.Sdk.Extensions
 
         public static AttributeValue CreateAttributeValueInternal<T>(T val)
         {
-            var obj = ToStandardString(val);
-            if (string.IsNullOrEmpty(obj)) throw new ArgumentException("Cannot write null or empty values to DynamoDB");
+            var standardString = ToStandardString(val);
+            if (string.IsNullOrEmpty(standardString)) throw new ArgumentException("Cannot write null or empty values to DynamoDB");
 
             return IsNumber<T>()
-                ? new AttributeValue {N = obj}
-                : new AttributeValue {S = obj};
+                ? new AttributeValue {N = standardString}
+                : new AttributeValue {S = standardString};
         }
 
         public static AttributeValue CreateAttributeValueInternal<T>(T[] val)
